@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Configuration;
+using Microsoft.ServiceBus;
+using System.Threading;
+
+namespace gov.en.ixdezo.CDXConnector
+{
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    public class VESConnectorServer : IServer
+    {
+        private TcpClient tcpClient;
+        private NetworkStream stream;
+        private IClient client;
+
+        public static ServiceHost CreateServiceHost(string issuerName, string issuerSecret, string servicePath)
+        {
+            // Check the credentials of the issuer/solution 
+            TransportClientEndpointBehavior credential = new TransportClientEndpointBehavior();
+
+            TokenProvider tokenProvider = null;
+
+            if (string.Compare(issuerName, "owner", StringComparison.OrdinalIgnoreCase ) == 0)
+            {
+                tokenProvider = TokenProvider.CreateSharedSecretTokenProvider(issuerName, issuerSecret);
+            }
+            else
+            {
+                tokenProvider = TokenProvider.CreateSharedAccessSignatureTokenProvider(issuerName, issuerSecret);
+            }
+
+            credential.TokenProvider = tokenProvider;
+
+            // Create the ServiceHost. This doesn't require any extra params as the service type is our own contract.
+            ServiceHost host = new ServiceHost(typeof(VESConnectorServer));
+            
+            NetTcpRelayBinding binding = new NetTcpRelayBinding();
+          
+            var se = host.AddServiceEndpoint(typeof(IServer), binding, servicePath);
+
+            se.Behaviors.Add(credential);
+
+            return host;
+        }
+
+
+        private void TopLoop()
+        {
+            Logger.LogDebug("Client thread started.");
+            while (tcpClient.Connected)
+            {
+                byte[] buffer = new byte[tcpClient.ReceiveBufferSize];
+                try
+                {
+                    int n = 0;
+
+                    // Read from the socket is a blocking call.
+                    if (stream.DataAvailable)
+                    {
+                        n = stream.Read(buffer, 0, buffer.Length);
+                    }
+
+                    if (n > 0)
+                    {
+                        byte[] data = new byte[n];
+                        Array.Copy(buffer, data, n);
+                        client.Receive(data);
+                    }
+                    else
+                    {
+                        // don't read anything
+                        // don't disconnect
+                        Thread.Sleep(1000);
+                    }
+                }
+                catch (Exception exception) // kind of broken
+                {
+                    Logger.LogError(exception.Message, exception);
+                    Thread.Sleep(1000);
+                    continue;
+                }
+            }
+        }
+
+        // The connector client points its server endpoint to this host's
+        // connect 
+        public bool Connect(string host, int port)
+        {
+            ConnectionRules rules = new ConnectionRules();
+
+            if (rules.Check(host, port))
+            {
+                try
+                {
+                    tcpClient = new TcpClient(host, port);
+                    stream = tcpClient.GetStream();
+                    client = OperationContext.Current.GetCallbackChannel<IClient>();
+                }
+                catch (Exception e)
+                {
+                    Logger.LogError(e.Message, e);
+                    return false;
+                }
+
+                Thread backgroundThread = new Thread(new ThreadStart(TopLoop));
+                backgroundThread.Start();
+
+                return true;
+            }
+
+            return false;
+        }
+        
+        public void Send(byte[] buffer)
+        {
+            try
+            {
+                stream.Write(buffer, 0, buffer.Length);
+            }
+            catch(IOException exception)
+            {
+                // Cannot send data to remote host
+                Logger.LogError(exception.Message, exception);
+            }
+            catch (ObjectDisposedException exception)
+            {
+                Logger.LogError(exception.Message, exception);
+            }
+            catch (Exception exception)
+            {
+                Logger.LogError(exception.Message, exception);
+            }
+        }
+
+        /// <summary>
+        /// disconnects from endpoint when connector client disconnect
+        /// </summary>
+        public void Disconnect()
+        {
+            try
+            {
+                stream.Close();
+                tcpClient.Close();
+                Logger.LogInfo("\nDisconnect");
+            }
+            catch (Exception e)
+            {
+                Logger.LogError(e.Message, e);
+            }
+            
+        }
+    }
+}
