@@ -2,6 +2,8 @@ using System;
 
 using log4net;
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace gov.en.ixdezo.CDXConnector
 {
     public class Logger

@@ -20,7 +20,11 @@ namespace gov.en.ixdezo.CDXConnector.client {
                 };
 
                 //bwmyworker or some service could take longer time to start than the default service timeout (30 seconds). You can request for more time via this call.
-                RequestAdditionalTime(1000 * 60 * 1);
+                try {
+                    RequestAdditionalTime(1000 * 60 * 1);
+                } catch (System.NotImplementedException) {
+                    // Mono has no service control manager to ask; the start goes on.
+                }
 
                 // Connector start runs on a worker thread so OnStart returns before the service
                 // timeout; the completion handler logs when it finishes.

@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace gov.en.ixdezo.CDXConnector.Tests
+{
+    public class RelayTests
+    {
+        private readonly string servicePath = "net.tcp://127.0.0.1:" + FreePort() + "/CDXConnector";
+        private readonly int localPort = FreePort();
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private BuiltProgram StartServer(string allow)
+        {
+            BuiltProgram server = new BuiltProgram("VESConnectorServer.exe", false,
+                new Dictionary<string, string> { { "servicePath", servicePath }, { "allow", allow } });
+            Assert.True(server.WaitFor("VESConnectorServer is listening"));
+            return server;
+        }
+
+        private BuiltProgram StartClient(string issuerName, int remotePort)
+        {
+            return new BuiltProgram("VESConnectorClient.exe", true, new Dictionary<string, string> {
+                { "issuerName", issuerName }, { "servicePath", servicePath },
+                { "localPort", localPort.ToString() }, { "remotePort", remotePort.ToString() } });
+        }
+
+        private NetworkStream ConnectLocal()
+        {
+            TcpClient local = new TcpClient("127.0.0.1", localPort);
+            local.ReceiveTimeout = 20000;
+            return local.GetStream();
+        }
+
+        [Fact]
+        public void BytesComeBackFromRemoteHostThroughBothEnds()
+        {
+            TcpListener echo = new TcpListener(IPAddress.Loopback, 0);
+            echo.Start();
+            int echoPort = ((IPEndPoint)echo.LocalEndpoint).Port;
+            Task.Run(() =>
+            {
+                NetworkStream stream = echo.AcceptTcpClient().GetStream();
+                byte[] buffer = new byte[1024];
+                int n = stream.Read(buffer, 0, buffer.Length);
+                stream.Write(buffer, 0, n);
+            });
+
+            using (StartServer("127.0.0.1:" + echoPort))
+            using (BuiltProgram client = StartClient("owner", echoPort))
+            {
+                Assert.True(client.WaitFor("Listening for connections..."));
+                NetworkStream local = ConnectLocal();
+                byte[] line = Encoding.ASCII.GetBytes("hello relay\n");
+                local.Write(line, 0, line.Length);
+
+                byte[] buffer = new byte[1024];
+                int n = local.Read(buffer, 0, buffer.Length);
+                Assert.Equal("hello relay\n", Encoding.ASCII.GetString(buffer, 0, n));
+                Assert.True(client.WaitFor("RemoteHost Connected."));
+            }
+            echo.Stop();
+        }
+
+        [Fact]
+        public void RemoteHostOutsideAllowIsRefused()
+        {
+            using (StartServer("127.0.0.1:1"))
+            using (BuiltProgram client = StartClient("owner", FreePort()))
+            {
+                Assert.True(client.WaitFor("Listening for connections..."));
+                NetworkStream local = ConnectLocal();
+
+                Assert.Equal(0, local.Read(new byte[16], 0, 16));
+                Assert.True(client.WaitFor("Connection refused."));
+            }
+        }
+
+        [Fact]
+        public void IncompleteSettingsLeaveServiceWithoutConnector()
+        {
+            using (BuiltProgram client = StartClient("", 7000))
+            {
+                Assert.True(client.WaitFor("Failed to start VESConnector client service."));
+                client.Terminate();
+                Assert.True(client.WaitFor("Please check all properties are set"));
+            }
+        }
+
+        [Fact]
+        public void StopClosesLocalPort()
+        {
+            using (BuiltProgram client = StartClient("owner", 7000))
+            {
+                Assert.True(client.WaitFor("Listening for connections..."));
+                client.Terminate();
+
+                Assert.True(client.WaitFor("Remote Database on Listner service stopped."));
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", localPort));
+            }
+        }
+    }
+}
