@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
@@ -20,9 +21,10 @@ namespace gov.en.ixdezo.CDXConnector.Tests
         public BuiltProgram(string exe, bool service, IDictionary<string, string> settings)
         {
             Directory.CreateDirectory(folder);
-            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            string buildFolder = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string file in Directory.GetFiles(buildFolder, "*.dll").Concat(new[] { exe, exe + ".config" }))
             {
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+                File.Copy(Path.Combine(buildFolder, file), Path.Combine(folder, Path.GetFileName(file)));
             }
 
             string configFile = Path.Combine(folder, exe + ".config");
@@ -70,6 +72,12 @@ namespace gov.en.ixdezo.CDXConnector.Tests
         /// </summary>
         public void Terminate()
         {
+            // mono-service catches SIGTERM only once OnStart has returned; before that the signal kills it.
+            while ((Convert.ToUInt64(File.ReadAllLines("/proc/" + process.Id + "/status")
+                .First(line => line.StartsWith("SigCgt:")).Substring(7).Trim(), 16) & (1UL << 14)) == 0)
+            {
+                Thread.Sleep(100);
+            }
             Process.Start("kill", "-TERM " + process.Id).WaitForExit();
         }
 
