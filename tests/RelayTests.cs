@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -43,18 +44,36 @@ namespace gov.en.ixdezo.CDXConnector.Tests
             return local.GetStream();
         }
 
-        [Fact]
-        public void BytesComeBackFromRemoteHostThroughBothEnds()
+        private static string ReadText(NetworkStream stream)
+        {
+            byte[] buffer = new byte[1024];
+            return Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void BytesComeBackFromRemoteHostThroughBothEnds(bool localCloses)
         {
             TcpListener echo = new TcpListener(IPAddress.Loopback, 0);
             echo.Start();
             int echoPort = ((IPEndPoint)echo.LocalEndpoint).Port;
-            Task.Run(() =>
+            // The remote host speaks first, then echoes a line, then (unless the local end closes) closes its side;
+            // it reads 0 once the relay has closed its connection.
+            Task<int> remote = Task.Run(() =>
             {
-                NetworkStream stream = echo.AcceptTcpClient().GetStream();
+                TcpClient remoteClient = echo.AcceptTcpClient();
+                NetworkStream stream = remoteClient.GetStream();
+                stream.ReadTimeout = 20000;
+                stream.Write(Encoding.ASCII.GetBytes("greeting\n"), 0, 9);
                 byte[] buffer = new byte[1024];
                 int n = stream.Read(buffer, 0, buffer.Length);
                 stream.Write(buffer, 0, n);
+                if (!localCloses)
+                {
+                    remoteClient.Client.Shutdown(SocketShutdown.Send);
+                }
+                return stream.Read(buffer, 0, buffer.Length);
             });
 
             using (StartServer("127.0.0.1:" + echoPort))
@@ -62,13 +81,21 @@ namespace gov.en.ixdezo.CDXConnector.Tests
             {
                 Assert.True(client.WaitFor("Listening for connections..."));
                 NetworkStream local = ConnectLocal();
+                Assert.Equal("greeting\n", ReadText(local));
                 byte[] line = Encoding.ASCII.GetBytes("hello relay\n");
                 local.Write(line, 0, line.Length);
 
-                byte[] buffer = new byte[1024];
-                int n = local.Read(buffer, 0, buffer.Length);
-                Assert.Equal("hello relay\n", Encoding.ASCII.GetString(buffer, 0, n));
+                Assert.Equal("hello relay\n", ReadText(local));
                 Assert.True(client.WaitFor("RemoteHost Connected."));
+                if (localCloses)
+                {
+                    local.Close();
+                }
+                Assert.True(remote.Wait(20000));
+                Assert.Equal(0, remote.Result);
+                // No new connection to the remote host once this one has ended.
+                Thread.Sleep(1500);
+                Assert.False(echo.Pending());
             }
             echo.Stop();
         }

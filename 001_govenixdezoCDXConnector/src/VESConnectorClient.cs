@@ -28,6 +28,8 @@ namespace gov.en.ixdezo.CDXConnector
             this.servicePath = servicePath;
             this.remoteHost = remoteHost;
             this.remotePort = remotePort;
+            // Set before Connect: the server end may call Receive as soon as the remote host speaks.
+            this.networkStream = tcpClient.GetStream();
         }
 
         /// <summary>
@@ -70,7 +72,8 @@ namespace gov.en.ixdezo.CDXConnector
             }
 
             int count = 0;
-            while (true)
+            // Retry only while the local connection is open: the pump below closes it when it ends.
+            while (tcpClient.Connected)
             {
                 try
                 {
@@ -114,9 +117,14 @@ namespace gov.en.ixdezo.CDXConnector
 
                     while (true)
                     {
-                        if (networkStream.DataAvailable)
+                        // A readable socket with no data was closed by the local application: Read returns 0.
+                        if (networkStream.DataAvailable || tcpClient.Client.Poll(0, SelectMode.SelectRead))
                         {
                             bytesRead = networkStream.Read(buffer, 0, buffer.Length);
+                            if (bytesRead == 0)
+                            {
+                                break;
+                            }
                             cache = new byte[bytesRead];
                             Array.Copy(buffer, cache, bytesRead);
                             Server.Send(cache);
@@ -161,6 +169,19 @@ namespace gov.en.ixdezo.CDXConnector
                     tcpClient.Close();
                     Logger.LogInfo("TcpClient Disconnected.");
                 }
+            }
+
+            try
+            {
+                Server.Disconnect();
+                ((ICommunicationObject)Server).Close();
+                ServerProxy.Close();
+            }
+            catch (Exception)
+            {
+                // The relay is already gone: release the channel without waiting for it.
+                ((ICommunicationObject)Server).Abort();
+                ServerProxy.Abort();
             }
         }
 

@@ -9,7 +9,7 @@ using System.Threading;
 namespace gov.en.ixdezo.CDXConnector
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
-    public class VESConnectorServer : IServer
+    public class VESConnectorServer : IServer, IDisposable
     {
         private TcpClient tcpClient;
         private NetworkStream stream;
@@ -48,6 +48,9 @@ namespace gov.en.ixdezo.CDXConnector
 
         private void TopLoop()
         {
+            // This connection's own socket and stream: a later Connect replaces the fields.
+            TcpClient tcpClient = this.tcpClient;
+            NetworkStream stream = this.stream;
             Logger.LogDebug("Client thread started.");
             while (tcpClient.Connected)
             {
@@ -56,10 +59,15 @@ namespace gov.en.ixdezo.CDXConnector
                 {
                     int n = 0;
 
-                    // Read from the socket is a blocking call.
-                    if (stream.DataAvailable)
+                    // Read from the socket is a blocking call; a readable socket with no data was closed
+                    // by the remote host, and Read returns 0.
+                    if (stream.DataAvailable || tcpClient.Client.Poll(0, SelectMode.SelectRead))
                     {
                         n = stream.Read(buffer, 0, buffer.Length);
+                        if (n == 0)
+                        {
+                            break;
+                        }
                     }
 
                     if (n > 0)
@@ -79,9 +87,10 @@ namespace gov.en.ixdezo.CDXConnector
                 {
                     Logger.LogError(exception.Message, exception);
                     Thread.Sleep(1000);
-                    continue;
+                    break;
                 }
             }
+            tcpClient.Close();
         }
 
         // The connector client points its server endpoint to this host's
@@ -94,6 +103,7 @@ namespace gov.en.ixdezo.CDXConnector
             {
                 try
                 {
+                    Disconnect();
                     tcpClient = new TcpClient(host, port);
                     stream = tcpClient.GetStream();
                     client = OperationContext.Current.GetCallbackChannel<IClient>();
@@ -139,10 +149,16 @@ namespace gov.en.ixdezo.CDXConnector
         /// </summary>
         public void Disconnect()
         {
+            if (tcpClient == null)
+            {
+                return;
+            }
+
             try
             {
                 stream.Close();
                 tcpClient.Close();
+                tcpClient = null;
                 Logger.LogInfo("\nDisconnect");
             }
             catch (Exception e)
@@ -150,6 +166,14 @@ namespace gov.en.ixdezo.CDXConnector
                 Logger.LogError(e.Message, e);
             }
             
+        }
+
+        /// <summary>
+        /// closes the remote connection when the session ends without Disconnect
+        /// </summary>
+        public void Dispose()
+        {
+            Disconnect();
         }
     }
 }
