@@ -137,5 +137,22 @@ namespace gov.en.ixdezo.CDXConnector.Tests
                 Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", localPort));
             }
         }
+
+        [Fact]
+        public void StopAfterLocalPortInUse()
+        {
+            TcpListener taken = new TcpListener(IPAddress.Loopback, localPort);
+            taken.Start();
+            using (BuiltProgram client = StartClient("owner", 7000))
+            {
+                Assert.True(client.WaitFor("VESConnector client service is started"));
+                // The listener tries to start four times, a second apart, then gives up.
+                Thread.Sleep(4500);
+                client.Terminate();
+
+                Assert.True(client.WaitFor("Remote Database on Listner service stopped."));
+            }
+            taken.Stop();
+        }
     }
 }

@@ -65,6 +65,9 @@ namespace gov.en.ixdezo.CDXConnector
                         Thread.Sleep(1000);
                         continue;
                     }
+
+                    // The listener never started: there is nothing to accept on.
+                    return;
                 }
                 break;
             }
@@ -73,7 +76,16 @@ namespace gov.en.ixdezo.CDXConnector
             {
                 Logger.LogInfo("Listening for connections...");
 
-                TcpClient tcpClient = tcpListener.AcceptTcpClient();
+                TcpClient tcpClient;
+                try
+                {
+                    tcpClient = tcpListener.AcceptTcpClient();
+                }
+                catch (SocketException) when (!status)
+                {
+                    // Stop closed the listener while it waited for a connection.
+                    return;
+                }
                 tcpClient.SendBufferSize = tcpClient.ReceiveBufferSize = bufferSize;
 
                 VESConnectorClient client = new VESConnectorClient(tcpClient, solutionName, solutionPassword, servicePath, remoteHost, remotePort);
