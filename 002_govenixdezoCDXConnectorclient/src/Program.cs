@@ -18,9 +18,9 @@ namespace gov.en.ixdezo.CDXConnector.client {
 
             IConnector connector = null;
 
-            // servicePath must be present; only a trailing "//" marks it unset. localAddress and
+            // An empty servicePath, or one with a trailing "//", is unset. localAddress and
             // localPort are not checked.
-            if (string.IsNullOrEmpty(issuerSecret) || string.IsNullOrEmpty(issuerName) || servicePath.EndsWith("//") || string.IsNullOrEmpty(remoteHost) || remotePort == 0) {
+            if (string.IsNullOrEmpty(issuerSecret) || string.IsNullOrEmpty(issuerName) || string.IsNullOrEmpty(servicePath) || servicePath.EndsWith("//") || string.IsNullOrEmpty(remoteHost) || remotePort == 0) {
                 ServiceBase.Run(new ServiceBase[] { new VESConnectorClientService(connector) });
                 // Run blocks until the service stops, so this line runs only after shutdown.
                 Logger.LogError("Please check all properties are set in appliction configuration file, XXX.exe.config.");

@@ -64,9 +64,14 @@ namespace gov.en.ixdezo.CDXConnector.client {
 
         private void serviceInstaller1_BeforeInstall(object sender, System.Configuration.Install.InstallEventArgs e) {
             ServiceController serviceController = new ServiceController("VESConnectorClientService");
-            if ((serviceController != null) && (serviceController.Status == ServiceControllerStatus.Running)) {
-                serviceController.Stop();
+            try {
+                if ((serviceController != null) && (serviceController.Status == ServiceControllerStatus.Running)) {
+                    serviceController.Stop();
+                }
+            } catch (System.InvalidOperationException) {
+                // A first install: the service is not registered yet, so there is nothing to stop.
             }
+            serviceController.Dispose();
         }
 
         private void serviceProcessInstaller1_AfterInstall(object sender, System.Configuration.Install.InstallEventArgs e) {

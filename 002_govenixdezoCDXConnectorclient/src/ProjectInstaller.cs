@@ -68,7 +68,9 @@ namespace gov.en.ixdezo.CDXConnector.client {
                 EventLog eventLog = new EventLog();
                 eventLog.Source = eventSource;
                 eventLog.WriteEntry("The service could not be started. Please start the service manually. Error: " + e.Message, EventLogEntryType.Error);
+                eventLog.Dispose();
             }
+            serviceController.Dispose();
         }
     }
 }

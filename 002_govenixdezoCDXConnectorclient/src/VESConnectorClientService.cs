@@ -16,7 +16,11 @@ namespace gov.en.ixdezo.CDXConnector.client {
                     connector.Start();
                 };
                 bwMyWorker.RunWorkerCompleted += (sender, workArgs) => {
-                    Logger.LogInfo("VESConnector client service is started");
+                    if (workArgs.Error != null) {
+                        Logger.LogError("Failed to start VESConnector client service.", workArgs.Error);
+                    } else {
+                        Logger.LogInfo("VESConnector client service is started");
+                    }
                 };
 
                 //bwmyworker or some service could take longer time to start than the default service timeout (30 seconds). You can request for more time via this call.
@@ -27,7 +31,7 @@ namespace gov.en.ixdezo.CDXConnector.client {
                 }
 
                 // Connector start runs on a worker thread so OnStart returns before the service
-                // timeout; the completion handler logs when it finishes.
+                // timeout; the completion handler logs whether it succeeded.
                 bwMyWorker.RunWorkerAsync();
             } else {
                 // With no connector the service still reports running but relays nothing.
