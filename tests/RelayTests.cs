@@ -53,7 +53,7 @@ namespace gov.en.ixdezo.CDXConnector.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void BytesComeBackFromRemoteHostThroughBothEnds(bool localCloses)
+        public async Task BytesComeBackFromRemoteHostThroughBothEnds(bool localCloses)
         {
             TcpListener echo = new TcpListener(IPAddress.Loopback, 0);
             echo.Start();
@@ -91,8 +91,7 @@ namespace gov.en.ixdezo.CDXConnector.Tests
                 {
                     local.Close();
                 }
-                Assert.True(remote.Wait(20000));
-                Assert.Equal(0, remote.Result);
+                Assert.Equal(0, await remote);
                 // No new connection to the remote host once this one has ended.
                 Thread.Sleep(1500);
                 Assert.False(echo.Pending());
