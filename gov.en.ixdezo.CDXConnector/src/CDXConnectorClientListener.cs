@@ -12,9 +12,9 @@ namespace gov.en.ixdezo.CDXConnector
         static CDXConnectorClientListener()
         {
             bufferSize = 1024;
-            string tmp = ConfigurationManager.AppSettings["BufferSize"];
-            Logger.LogInfo("Buffer Size is set to " + tmp);
-            if (string.IsNullOrEmpty(tmp) || !int.TryParse(tmp, out bufferSize) || bufferSize <= 0)
+            string bufferSizeSetting = ConfigurationManager.AppSettings["BufferSize"];
+            Logger.LogInfo("Buffer Size is set to " + bufferSizeSetting);
+            if (string.IsNullOrEmpty(bufferSizeSetting) || !int.TryParse(bufferSizeSetting, out bufferSize) || bufferSize <= 0)
             {
                 bufferSize = 1024;
             }
