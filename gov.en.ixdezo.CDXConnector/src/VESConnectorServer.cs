@@ -20,27 +20,21 @@ namespace gov.en.ixdezo.CDXConnector
             // Check the credentials of the issuer/solution 
             TransportClientEndpointBehavior credential = new TransportClientEndpointBehavior();
 
-            TokenProvider tokenProvider = null;
-
             if (string.Compare(issuerName, "owner", StringComparison.OrdinalIgnoreCase ) == 0)
             {
-                tokenProvider = TokenProvider.CreateSharedSecretTokenProvider(issuerName, issuerSecret);
+                credential.TokenProvider = TokenProvider.CreateSharedSecretTokenProvider(issuerName, issuerSecret);
             }
             else
             {
-                tokenProvider = TokenProvider.CreateSharedAccessSignatureTokenProvider(issuerName, issuerSecret);
+                credential.TokenProvider = TokenProvider.CreateSharedAccessSignatureTokenProvider(issuerName, issuerSecret);
             }
-
-            credential.TokenProvider = tokenProvider;
 
             // Create the ServiceHost. This doesn't require any extra params as the service type is our own contract.
             ServiceHost host = new ServiceHost(typeof(VESConnectorServer));
             
             NetTcpRelayBinding binding = new NetTcpRelayBinding();
           
-            var se = host.AddServiceEndpoint(typeof(IServer), binding, servicePath);
-
-            se.Behaviors.Add(credential);
+            host.AddServiceEndpoint(typeof(IServer), binding, servicePath).Behaviors.Add(credential);
 
             return host;
         }
