@@ -36,7 +36,7 @@ namespace gov.en.ixdezo.CDXConnector
         /// This thread alwalys tries to build connection between the two end points
         /// It resides in the connector VE
         /// </summary>
-        private void Toploop()
+        private void TopLoop()
         {
             // Check the credentials of the issuer/Solution
             TransportClientEndpointBehavior credential = new TransportClientEndpointBehavior();
@@ -110,22 +110,20 @@ namespace gov.en.ixdezo.CDXConnector
 
                 try
                 {
-                    int bytesRead = 0;
                     networkStream = tcpClient.GetStream();
                     byte[] buffer = new byte[tcpClient.SendBufferSize];    
-                    byte[] cache = null;
 
                     while (true)
                     {
                         // A readable socket with no data was closed by the local application: Read returns 0.
                         if (networkStream.DataAvailable || tcpClient.Client.Poll(0, SelectMode.SelectRead))
                         {
-                            bytesRead = networkStream.Read(buffer, 0, buffer.Length);
+                            int bytesRead = networkStream.Read(buffer, 0, buffer.Length);
                             if (bytesRead == 0)
                             {
                                 break;
                             }
-                            cache = new byte[bytesRead];
+                            byte[] cache = new byte[bytesRead];
                             Array.Copy(buffer, cache, bytesRead);
                             Server.Send(cache);
                         }
@@ -187,7 +185,7 @@ namespace gov.en.ixdezo.CDXConnector
 
         public void Start()
         {
-            backgroundThread = new Thread( new ThreadStart(Toploop));
+            backgroundThread = new Thread( new ThreadStart(TopLoop));
             backgroundThread.Start();
         }
 
